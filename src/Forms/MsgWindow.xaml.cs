@@ -32,7 +32,7 @@ namespace VALNEBEX.Forms
         /// All buttons start collapsed at width 0. Each true flag shows one button, with Try sized
         /// 120 and the rest 70. A false flag never hides a button shown by an earlier call.
         /// </summary>
-        public void setButtons(bool bTry, bool bOk, bool bCancel, bool bYes, bool bNo)
+        public void setButtons(bool bTry, bool bOk, bool bCancel, bool bYes = false, bool bNo = false)
         {
             if (bTry)
             {
