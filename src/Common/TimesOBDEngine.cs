@@ -223,8 +223,10 @@ namespace VALNEBEX.Common
 			// При инициализации интерфейса отключаем эхо штатными средствами
 			this.comPort.SendCommand("ATE0", this.tList.ATWaitForResult);
 			this.comPort.SendCommand("ATL0", this.tList.ATWaitForResult);		// линефиды
-			this.comPort.SendCommand("ATS0", this.tList.ATWaitForResult);		// не выводить пробелы
-			this.comPort.SendCommand("ATH0", this.tList.ATWaitForResult);		// заголовки
+			// Spaces and headers stay on, as startEngine sets them: ConnectToVehicle reads the replies
+			// through processParamCmd, which splits them on spaces by header position.
+			this.comPort.SendCommand("ATS1", this.tList.ATWaitForResult);
+			this.comPort.SendCommand("ATH1", this.tList.ATWaitForResult);
 			return true;
 		}
 		
