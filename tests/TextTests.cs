@@ -94,6 +94,17 @@ public class TextTests
         Assert.Null(generic.possibleCauses);
     }
 
+    /// <summary>The ten pages that HelpWindow loads.</summary>
+    [Fact]
+    public void EveryHelpPageIsThereInPolishAndEnglish()
+    {
+        Assembly resources = Assembly.Load("VALNEBEX.resources");
+        foreach (string page in new[] { "about", "howUse", "functions", "workHist", "connLoc" })
+            foreach (string lang in new[] { "PL", "EN" })
+                using (Stream s = resources.GetManifestResourceStream(string.Format("VALNEBEX.resources.Help.{0}_{1}.rtf", page, lang)))
+                    Assert.StartsWith("{\\rtf1", new StreamReader(s).ReadToEnd());
+    }
+
     static XElement LoadResource(string name)
     {
         Stream s = Assembly.Load("VALNEBEX.resources").GetManifestResourceStream("VALNEBEX.resources." + name);

@@ -244,6 +244,7 @@ namespace VALNEBEX.Common
                     {
                         scanParameters(e);
                         scanDTCCodes(e);
+                        scanFuelConsumption(e);
                     }
                     // Short pause between passes, so an idle loop does not spin the CPU.
                     System.Threading.Thread.Sleep(10);

@@ -45,7 +45,10 @@ namespace VALNEBEX.Forms
 
         private void butConnect_Click(object sender, RoutedEventArgs e)
         {
-
+            // The chosen port becomes the saved one, which loadPortNames lists first.
+            if (cbCOMList.SelectedItem != null)
+                engine.main.getSettings().comName = (string)cbCOMList.SelectedItem;
+            engine.Connect();
         }
 
         private void butDisconnect_Click(object sender, RoutedEventArgs e)

@@ -104,7 +104,8 @@ namespace VALNEBEX.Forms
                     
                 }
                 // The file name carries a 14-digit timestamp, from year down to seconds.
-                Settings.logApp = new StreamWriter(string.Format("{0}\\VALNEBEX\\logApp_{1:yyyyMMddHHmmss}.txt", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DateTime.Now));
+                Settings.logAppPath = string.Format("{0}\\VALNEBEX\\logApp_{1:yyyyMMddHHmmss}.txt", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), DateTime.Now);
+                Settings.logApp = new StreamWriter(Settings.logAppPath);
                 if (compressError != null)
                     Settings.logApp.WriteLine(string.Format("ERROR {0:yyyy-MM-dd HH:mm:ss} [SendLog]\r\n{1}", DateTime.Now, compressError));
             }

@@ -71,7 +71,6 @@ namespace VALNEBEX.Forms
 
         private void butYes_Click(object sender, RoutedEventArgs e)
         {
-            engine.deleteDTC = true;
             butYes.IsEnabled = false;
             butYes.Visibility = Visibility.Hidden;
             butNo.Content = DictHelper.GetString("cancel");

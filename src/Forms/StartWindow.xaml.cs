@@ -166,6 +166,7 @@ namespace VALNEBEX.Forms
                 btnDTCC.IsEnabled = false;
                 btnPara.IsEnabled = false;
                 btnDash.IsEnabled = false;
+                btnFuel.IsEnabled = false;
                 btnSett.IsEnabled = false;
                 btnHelp.IsEnabled = false;
             }
@@ -176,6 +177,7 @@ namespace VALNEBEX.Forms
                 btnDTCC.IsEnabled = false;
                 btnPara.IsEnabled = false;
                 btnDash.IsEnabled = false;
+                btnFuel.IsEnabled = false;
                 btnSett.IsEnabled = true;
                 btnHelp.IsEnabled = true;
             }
@@ -186,6 +188,7 @@ namespace VALNEBEX.Forms
                 btnDTCC.IsEnabled = true;
                 btnPara.IsEnabled = true;
                 btnDash.IsEnabled = true;
+                btnFuel.IsEnabled = true;
                 btnSett.IsEnabled = true;
                 btnHelp.IsEnabled = true;
             
