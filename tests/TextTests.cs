@@ -84,6 +84,7 @@ public class TextTests
         DTCCode other = new DTCCode();
         other.DecodeDTC("1000", "0A", "Opel");
         Assert.Null(other.name);
+        Assert.Contains("Ford", DictHelper.getMarkList());
         other.Refresh("Ford");
         Assert.StartsWith("Testy monitorów", other.name);
         Assert.NotNull(other.Description);
