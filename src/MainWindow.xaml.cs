@@ -317,8 +317,10 @@ namespace VALNEBEX
             else
             {
                 // The dialog was given this same settings object, so reloading it from the file
-                // drops any unsaved edits.
+                // drops any unsaved edits. The bindings move to the reloaded object, which the
+                // engine reads.
                 Settings.deserializeFromXML(ref this.settings);
+                this.DataContext = new BindingContext(this.engine, this.settings);
             }
             parent.Cursor = null;
         }
@@ -340,6 +342,7 @@ namespace VALNEBEX
             else
             {
                 Settings.deserializeFromXML(ref this.settings);
+                this.DataContext = new BindingContext(this.engine, this.settings);
             }
             parent.Cursor = null;
             parent.Opacity = 1;
