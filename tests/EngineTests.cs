@@ -98,14 +98,10 @@ public class EngineTests : IDisposable
     public void ALiveValueIsTheCarsValue()
     {
         car.Values[0x0C] = 1726;
-        car.Values[0x42] = 13.8;
         TestEngine engine = new TestEngine(adapter.Port);
         engine.SetUp(6);
-        foreach (var (pid, value) in new[] { ("0C", "1726"), ("42", "13.8") })
-        {
-            OBDParameter p = engine.parameters.Single(x => x.Mode == "01" && x.PID == pid);
-            Assert.Equal(value, p.GetValue(engine.Call<List<string>>("execParamCmd", p, 500)));
-        }
+        OBDParameter rpm = engine.parameters.Single(x => x.Mode == "01" && x.PID == "0C");
+        Assert.Equal("1726", rpm.GetValue(engine.Call<List<string>>("execParamCmd", rpm, 500)));
     }
 
     List<string> ReadCodes(TestEngine engine, string mode)

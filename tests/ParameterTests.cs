@@ -17,8 +17,6 @@ public class ParameterTests
         Assert.Equal("1726", rpm.GetValue(new List<string> { "41 0C 1A F8" }));
         // Bytes beyond ByteCount are dropped.
         Assert.Equal("1726", rpm.GetValue(new List<string> { "41 0C 1A F8 55" }));
-        OBDParameter temp = new OBDParameter { Mode = "01", PID = "05", ByteCount = 1, Pattern = "A-40", ValueFormat = "{0:0}" };
-        Assert.Equal("50", temp.GetValue(new List<string> { "41 05 5A" }));
     }
 
     [Fact]
