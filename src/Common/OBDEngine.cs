@@ -177,12 +177,16 @@ namespace VALNEBEX.Common
             parameters[1].IsOnGauge = true;
             parameters[12].IsOnGauge = true;
             parameters[10].IsOnGauge = true;
-            main.ag1.parameter = parameters[8];
-            main.ag2.parameter = parameters[7];
-            main.ag3.parameter = parameters[1];
-            main.ag4.parameter = parameters[12];
-            main.ag5.parameter = parameters[10];
-            main.fuelGauge.parameter = pCP01_IFC;
+            // A timing engine keeps its own list but leaves the gauges on the program's engine.
+            if (!(this is TimesOBDEngine))
+            {
+                main.ag1.parameter = parameters[8];
+                main.ag2.parameter = parameters[7];
+                main.ag3.parameter = parameters[1];
+                main.ag4.parameter = parameters[12];
+                main.ag5.parameter = parameters[10];
+                main.fuelGauge.parameter = pCP01_IFC;
+            }
 
             return parameters;
         }
@@ -422,6 +426,7 @@ namespace VALNEBEX.Common
                 foreach (DTCCode c in listModeCodes)
                 {
                     c.Refresh(main.getSettings().currentMark);
+                    c.DetailsVisibility = c.DetailsVisibility;
                 }
 
                 setDTCListState();
