@@ -263,6 +263,9 @@ namespace VALNEBEX.Common
             }
             catch(Exception ex)
             {
+                // A failed run frees the port and the Connect buttons, as a cancelled one does.
+                comPort.Close();
+                connecting = false;
                 connected = false;
                 e.Cancel = true;
                 Settings.logApp.WriteLine(string.Format("ERROR {0:yyyy-MM-dd HH:mm:ss} [OBDEngine.doWork]\r\n{1}\r\n{2}", DateTime.Now, ex.Message, ex.StackTrace));
@@ -517,12 +520,14 @@ namespace VALNEBEX.Common
                 }
                 worker.ReportProgress(0, string.Format("{0} {1} ...", DictHelper.GetString("connecting_to_interface_on_port"), portName));
                 // 38400 baud is tried first. If ATZ gives no answer, the port is reopened at
-                // 115200 and tried again.
+                // 115200 (over WiFi, the link to the host is reopened) and tried again.
                 result = initInterface(Settings.comTimesList.ATWaitForResult);
                 if (result == null)
                 {
                     comPort.Close();
-                    portOpened = comPort.OpenPort(portName, 115200);
+                    portOpened = Settings.currentSettings.interfaceKind == "WIFI"
+                        ? comPort.OpenPortWiFi(Settings.currentSettings.wifiHost, Settings.currentSettings.wifiPort)
+                        : comPort.OpenPort(portName, 115200);
                     if(!portOpened)
                     {
                         if(Settings.currentSettings.autoConnect)
