@@ -41,6 +41,11 @@ namespace VALNEBEX.Common
 		{
 			foreach (string port in this.portNames)
 			{
+				// Stop ends the search before the next port.
+				if (this.setTimesWorker.CancellationPending)
+				{
+					break;
+				}
 				// Each port starts from default timings, so waits raised on a previous port are
 				// not carried over.
 				this.tList.SetDefaultTime(0);
@@ -75,7 +80,9 @@ namespace VALNEBEX.Common
 				this.comPort.Close();
 
 				// Открытие порта 
-				res = this.comPort.OpenPort(port, 115200);
+				res = Settings.currentSettings.interfaceKind == "WIFI"
+					? this.comPort.OpenPortWiFi(Settings.currentSettings.wifiHost, Settings.currentSettings.wifiPort)
+					: this.comPort.OpenPort(port, 115200);
 				if (res == false)
 				{
 					if (Settings.currentSettings.autoConnect != true)
@@ -112,8 +119,8 @@ namespace VALNEBEX.Common
 			int[] protNoList = new int[]{ 6, 7, 8, 9, 5, 4, 1, 2, 3 };
 			bool carOk = false;
 			// Protocols are tried in the order of protNoList, and the first one that answers is
-			// kept.
-			for (int i = 0; i < protNoList.Length; i++)
+			// kept. Stop ends the search before the next protocol, and nothing is saved.
+			for (int i = 0; i < protNoList.Length && !this.setTimesWorker.CancellationPending; i++)
 			{
 				if (this.ConnectToVehicle(protNoList[i]) == true)
 				{
@@ -172,8 +179,9 @@ namespace VALNEBEX.Common
 				data = this.execSupportedPIDs("00", this.tList.GetTimesByProtocolId(this.protocolNo).PARWaitForResult);
 			}
 			// Raises the wait for this protocol step by step, trying each wait twice with a 3 s
-			// pause, until the car answers or IncTimesByProtocolId reports no further step.
-			while (data == null)
+			// pause, until the car answers, IncTimesByProtocolId reports no further step or Stop
+			// is called.
+			while (data == null && !this.setTimesWorker.CancellationPending)
 			{
 				if (this.tList.IncTimesByProtocolId(protNo) == false)
 				{
@@ -204,9 +212,9 @@ namespace VALNEBEX.Common
 			string data;
 			// Инициализация интерфейса ELM327
 			data = this.initInterface(this.tList.ATWaitForResult);
-			// The AT wait is raised until the adapter answers or IncATWaitForResult reports no
-			// further step.
-			while (data == null)
+			// The AT wait is raised until the adapter answers, IncATWaitForResult reports no
+			// further step or Stop is called.
+			while (data == null && !this.setTimesWorker.CancellationPending)
 			{
 				if (this.tList.IncATWaitForResult() == false)
 				{
@@ -237,8 +245,12 @@ namespace VALNEBEX.Common
         void setTimesWorkerRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
 		{
 			// When Start is called from the UI thread, BackgroundWorker raises this on that
-			// thread, so the status set in DoWork can be handed to the window directly.
-			this.setTimesWindow.OperationCompleted(this.status);
+			// thread, so the status set in DoWork can be handed to the window directly. After Stop
+			// the window is already closed and no status is shown.
+			if (this.setTimesWorker.CancellationPending == false)
+			{
+				this.setTimesWindow.OperationCompleted(this.status);
+			}
 		}
 
 		public void Start()
@@ -246,6 +258,9 @@ namespace VALNEBEX.Common
 			// A second Start while the search is running is ignored.
 			if (this.setTimesWorker.IsBusy != true)
 			{
+				// Each run tunes a new list, so the one an earlier run handed to Settings stays as
+				// saved.
+				this.tList = new ComTimesList();
 				this.setTimesWorker.RunWorkerAsync();
 			}
 		}
