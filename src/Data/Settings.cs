@@ -89,6 +89,11 @@ namespace VALNEBEX.Data
 
         public Language language { get; set; }
 
+        /// <summary>
+        /// Password of the log mailbox that SendLogWindow sends through; none is built in.
+        /// </summary>
+        public string mailPassword { get; set; }
+
         public string dataDir
         {
             get { return dirPath; }

@@ -82,6 +82,7 @@ namespace VALNEBEX.Forms
 
             // The app log is closed before it is encoded and the data directory is compressed.
             // After that a fresh log must be opened, because later code writes to Settings.logApp.
+            string compressError = null;
             if (firstSend)
             {
                 // Usunięcie pliku w przypadku jego istnienia
@@ -90,7 +91,6 @@ namespace VALNEBEX.Forms
 
                 Settings.logApp.Close();
                 EncoderWindow.EncodeFile(Settings.logAppPath);
-                string compressError = null;
                 try
                 {
                     Settings.CompressDirectory(Settings.currentSettings.dataDir, zipPath);
@@ -110,9 +110,9 @@ namespace VALNEBEX.Forms
                     Settings.logApp.WriteLine(string.Format("ERROR {0:yyyy-MM-dd HH:mm:ss} [SendLog]\r\n{1}", DateTime.Now, compressError));
             }
 
-            // If compression produced no zip, nothing is sent and the window closes after the
-            // error box.
-            if (File.Exists(zipPath))
+            // If compression failed or produced no zip, nothing is sent and the window closes
+            // after the error box; a partial zip is deleted by the next first send.
+            if (compressError == null && File.Exists(zipPath))
             {
                 SmtpClient smtpClient = new SmtpClient();
                 smtpClient.Port = 587;
@@ -121,7 +121,8 @@ namespace VALNEBEX.Forms
                 smtpClient.Timeout = 20000;
                 smtpClient.DeliveryMethod = SmtpDeliveryMethod.Network;
                 smtpClient.UseDefaultCredentials = false;
-                smtpClient.Credentials = new NetworkCredential("log@mail.example", "PASSWORD_PLACEHOLDER");
+                // The mailbox password comes from the settings file, not from the program.
+                smtpClient.Credentials = new NetworkCredential("log@mail.example", Settings.currentSettings.mailPassword);
 
                 string subject = string.Format("Logi od {0} z dnia {1:yyyy-MM-dd HH:mm:ss}", bCtx.name, DateTime.Now);
 
@@ -150,12 +151,18 @@ namespace VALNEBEX.Forms
                     firstSend = false;
                     return;
                 }
+                finally
+                {
+                    // Releases the zip that the attachment holds open, so it can be deleted later.
+                    mailMessage.Dispose();
+                    smtpClient.Dispose();
+                }
                 infWin.labTitle.Content = DictHelper.GetString("information");
                 infWin.labMsg.Text = DictHelper.GetString("logs_has_been_successfully_sent");
                 infWin.ShowDialog();
             }
 
-            // Reached after a successful send, or when no zip exists.
+            // Reached after a successful send, or when compression failed or left no zip.
             Close();
         }
     }
