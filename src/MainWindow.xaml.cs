@@ -361,7 +361,7 @@ namespace VALNEBEX
             return this.settings;
         }
 
-        private void selectAllAprams(bool select)
+        private void selectAllParams(bool select)
         {
             for (int i = 0; i < this.engine.parameters.Count; i++)
             {
@@ -371,12 +371,12 @@ namespace VALNEBEX
 
         private void currentParamsSelectAll_Click(object sender, RoutedEventArgs e)
         {
-            this.selectAllAprams(true);
+            this.selectAllParams(true);
         }
 
         private void currentParamsUnselectAll_Click(object sender, RoutedEventArgs e)
         {
-            this.selectAllAprams(false);
+            this.selectAllParams(false);
         }
 
         private void butMore_Click(object sender, RoutedEventArgs e)
@@ -400,7 +400,7 @@ namespace VALNEBEX
         private void chbSelectAll_Click(object sender, RoutedEventArgs e)
         {
             // IsChecked is a bool?, and the cast relies on the checkbox staying two-state.
-            this.selectAllAprams((bool)this.chbSelectAll.IsChecked);
+            this.selectAllParams((bool)this.chbSelectAll.IsChecked);
         }
 
         private void Window_Closing(object sender, System.ComponentModel.CancelEventArgs e)

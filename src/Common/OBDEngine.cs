@@ -44,7 +44,7 @@ namespace VALNEBEX.Common
 
         #region Binding Objects
         string _connStatus, _connAllStatus;
-        ObservableCollection<string> _portNBames;
+        ObservableCollection<string> _portNames;
         bool _connected;
         bool _connecting;
         string _portName;
@@ -1239,10 +1239,10 @@ namespace VALNEBEX.Common
         }
 
         public ObservableCollection<string> portNames {
-            get { return _portNBames; }
+            get { return _portNames; }
             set
             {
-                _portNBames = value;
+                _portNames = value;
                 OnPropertyChanged("portNames");
             }
         }

@@ -197,25 +197,25 @@ namespace VALNEBEX.Forms
             // be non-null here.
             if (settings.selectMark)
                 {
-                    foreach (DTCCode b in engine.dtcCodes03)
+                    foreach (DTCCode code in engine.dtcCodes03)
                     {
-                        if (b.category != "Generic")
+                        if (code.category != "Generic")
                         {
                             engine.main.showSelectMarkWindow(this);
                             return;
                         }
                     }
-                    foreach (DTCCode b in engine.dtcCodes07)
+                    foreach (DTCCode code in engine.dtcCodes07)
                     {
-                        if (b.category != "Generic")
+                        if (code.category != "Generic")
                         {
                             engine.main.showSelectMarkWindow(this);
                             return;
                         }
                     }
-                    foreach (DTCCode b in engine.dtcCodes0A)
+                    foreach (DTCCode code in engine.dtcCodes0A)
                     {
-                        if (b.category != "Generic")
+                        if (code.category != "Generic")
                         {
                             engine.main.showSelectMarkWindow(this);
                             return;
