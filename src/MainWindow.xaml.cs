@@ -451,7 +451,7 @@ namespace VALNEBEX
 
         private void butMin_Click(object sender, RoutedEventArgs e)
         {
-            this.WindowState = System.Windows.WindowState.Minimized; ;
+            this.WindowState = System.Windows.WindowState.Minimized;
         }
 
         private void butResetAvd_Click(object sender, RoutedEventArgs e)

@@ -654,7 +654,7 @@ namespace VALNEBEX.Common
             }
             if (result != null)
             {
-                string prot = result = comPort.SendCommand("ATDP", Settings.comTimesList.ATWaitForResult);
+                string prot = comPort.SendCommand("ATDP", Settings.comTimesList.ATWaitForResult);
                 worker.ReportProgress(3, string.Format("{0} {1}  [ {2} ]", DictHelper.GetString("connected_with_the_vehicle_on_port"), comPort.portName, prot));
             }
             else

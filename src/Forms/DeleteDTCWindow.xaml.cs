@@ -50,8 +50,8 @@ namespace VALNEBEX.Forms
         private void msgAn_Completed(object sender, EventArgs e)
         {
             imgInfo.Source = new BitmapImage(new Uri(@"/VALNEBEX;component/Images/del02.png", UriKind.RelativeOrAbsolute));
-            labInf2.Text += labInf2.Text = (DictHelper.GetString("error_codes_have_been_erased") + ".\n");
-            labInf2.Text += labInf2.Text = (DictHelper.GetString("re_reading_dtc_codes") + " ...\n");
+            labInf2.Text += DictHelper.GetString("error_codes_have_been_erased") + ".\n";
+            labInf2.Text += DictHelper.GetString("re_reading_dtc_codes") + " ...\n";
         }
 
         /// <summary>

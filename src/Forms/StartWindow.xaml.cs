@@ -30,7 +30,7 @@ namespace VALNEBEX.Forms
                 // continues once it is closed.
                 if (arg[1] == "-EncoderWindow")
                 {
-                    EncoderWindow encoderWindow = new VALNEBEX.Forms.Tools.EncoderWindow();
+                    EncoderWindow encoderWindow = new EncoderWindow();
                     encoderWindow.ShowDialog();
                 }
             }
