@@ -265,7 +265,7 @@ namespace VALNEBEX.Common
 			}
 		}
 
-		public void Stop()
+		public new void Stop()
 		{
 			if (this.setTimesWorker.WorkerSupportsCancellation == true)
 			{
